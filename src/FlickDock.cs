@@ -56,6 +56,8 @@ internal static class ShellTools {
     // Keys carry a prefix and compare case-insensitively, matching the lookup in
     // IsApplicationRunning.
     if(!string.IsNullOrWhiteSpace(process.ProcessName)) keys.Add(RunningNamePrefix+process.ProcessName);
+   } catch(InvalidOperationException) {
+    // A process that ended after GetProcesses has no name any more and is skipped.
    } finally { process.Dispose(); }
   }
   return keys;
