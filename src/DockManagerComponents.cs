@@ -225,7 +225,7 @@ namespace QuickStartGadget
         private void RenameDock()
         {
             if (Selected == null) return;
-            string name = NamePrompt.Show(this, Pick("Dock umbenennen", "Rename dock"), Pick("Name des Docks", "Dock name"), Selected.ProfileName);
+            string name = NamePrompt.Show(this, Pick("Dock umbenennen", "Rename dock"), Pick("Name des Docks", "Dock name"), Selected.ProfileName, Pick("ABBRECHEN", "CANCEL"));
             if (string.IsNullOrWhiteSpace(name)) return;
             Selected.ProfileName = name.Trim(); RefreshProfiles();
         }
@@ -274,18 +274,18 @@ namespace QuickStartGadget
     internal sealed class NamePrompt : Form
     {
         private readonly TextBox value;
-        private NamePrompt(string title, string label, string current)
+        private NamePrompt(string title, string label, string current, string cancelText)
         {
             Text = title; StartPosition = FormStartPosition.CenterParent; Size = new Size(430, 180); FormBorderStyle = FormBorderStyle.FixedDialog; MaximizeBox = false; MinimizeBox = false;
             BackColor = Color.FromArgb(20, 23, 21); ForeColor = Color.WhiteSmoke; Font = new Font("Segoe UI", 9f);
             Controls.Add(new Label { Text = label, Location = new Point(20, 20), Size = new Size(370, 24), ForeColor = Color.Gainsboro });
             value = new TextBox { Text = current, Location = new Point(20, 50), Size = new Size(370, 26), BackColor = Color.FromArgb(14, 16, 15), ForeColor = Color.WhiteSmoke }; Controls.Add(value);
-            var cancel = new Button { Text = "ABBRECHEN", DialogResult = DialogResult.Cancel, Location = new Point(180, 96), Size = new Size(100, 30) };
+            var cancel = new Button { Text = cancelText, DialogResult = DialogResult.Cancel, Location = new Point(180, 96), Size = new Size(100, 30) };
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(290, 96), Size = new Size(100, 30), BackColor = Color.FromArgb(215, 238, 88) };
             Controls.Add(cancel); Controls.Add(ok); AcceptButton = ok; CancelButton = cancel;
         }
-        internal static string Show(IWin32Window owner, string title, string label, string current)
-        { using (var prompt = new NamePrompt(title, label, current)) return prompt.ShowDialog(owner) == DialogResult.OK ? prompt.value.Text : null; }
+        internal static string Show(IWin32Window owner, string title, string label, string current, string cancelText)
+        { using (var prompt = new NamePrompt(title, label, current, cancelText)) return prompt.ShowDialog(owner) == DialogResult.OK ? prompt.value.Text : null; }
     }
 
     internal enum DockGlyph { Gear, Close }

@@ -396,7 +396,7 @@ namespace QuickStartGadget
             }
 
             int parsed;
-            if (text.Length == 7 && text[0] == '#' && int.TryParse(text.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out parsed))
+            if (text.Length == 7 && text[0] == '#' && int.TryParse(text.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out parsed))
             {
                 return "#" + text.Substring(1).ToUpperInvariant();
             }

@@ -62,7 +62,8 @@ namespace QuickStartGadget.Tests
         {
             WhenShown(form => form.GetType().Name == "MessageBoxForm", form =>
             {
-                if (text != null) text(string.Join(" ", AllControls(form).Select(control => control.Text)) + " " + form.Text);
+                // Mono's MessageBoxForm paints its message itself and keeps it in msgbox_text.
+                if (text != null) text(string.Join(" ", AllControls(form).Select(control => control.Text)) + " " + form.Text + " " + Field<string>(form, "msgbox_text"));
                 form.DialogResult = answer;
             });
         }
