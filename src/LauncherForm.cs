@@ -347,12 +347,12 @@ internal sealed class LauncherForm : Form
                 if (hoveredTileIndex == tileIndex) hoveredTileIndex = -1;
                 HideHoverLabel();
             };
-            tile.Click += (_, _) =>
+            tile.Click += (_, e) =>
             {
                 // The model is read from the list at click time rather than from the captured
                 // model.
                 var launchTile = visibleTiles[tileIndex];
-                if (launchTile.Kind == "Separator" || launchTile.Kind == "Spacer") return;
+                if (launchTile.Kind == "Separator" || launchTile.Kind == "Spacer" || e is MouseEventArgs { Button: MouseButtons.Right }) return;
                 // A subgrid opens only from the main grid. Otherwise, the recycle bin, then a
                 // note, then a plain launch are tried in that order.
                 if (activeSubgrid is null && launchTile.Subgrid is not null) OpenSubgrid(launchTile.Subgrid, tile);
@@ -478,7 +478,7 @@ internal sealed class LauncherForm : Form
     private void ToggleDockLock()
     {
         settings.DockLocked = !settings.DockLocked;
-        PersistSettings(); BuildContextMenu();
+        PersistSettings(); Build(); BuildContextMenu();
     }
 
     private static string? FirstDroppedPath(IDataObject? data)
