@@ -57,8 +57,9 @@ namespace QuickStartGadget
         private void Play()
         {
             // Closed before sending: under Mono the keyboard focus returns to the form that had it
-            // only once this window is gone (hiding is not enough).
-            timer.Stop(); Close();
+            // only once this window is gone (hiding is not enough). Mono ignores Close while
+            // another form is modal, so Dispose makes sure the window goes.
+            timer.Stop(); Close(); Dispose();
             SendKeys.SendWait(macro.Script);
         }
     }

@@ -62,7 +62,7 @@ namespace QuickStartGadget.Tests
         {
             WhenShown(form => form.GetType().Name == "MessageBoxForm", form =>
             {
-                if (text != null) text(string.Join(" ", AllControls(form).Select(control => control.Text)) + " " + form.Text);
+                if (text != null) text(Field<string>(form, "msgbox_text") + " " + string.Join(" ", AllControls(form).Select(control => control.Text)) + " " + form.Text);
                 form.DialogResult = answer;
             });
         }
