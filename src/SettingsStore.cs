@@ -43,10 +43,11 @@ namespace QuickStartGadget
 
         /// <summary>
         /// Replaces the profile with the same ProfileId, ignoring case, or adds it as a new one.
+        /// Without a file yet, the profile is the only one.
         /// </summary>
         public static void Save(GadgetSettings settings)
         {
-            DockProfileCollection collection = LoadAll();
+            DockProfileCollection collection = File.Exists(FilePath) ? LoadAll() : new DockProfileCollection();
             int index = collection.Docks.FindIndex(item => string.Equals(item.ProfileId, settings.ProfileId, StringComparison.OrdinalIgnoreCase));
             if (index >= 0) collection.Docks[index] = settings;
             else collection.Docks.Add(settings);

@@ -32,8 +32,8 @@ namespace QuickStartGadget.Tests
             settings.Tiles[2].Note = new NoteModel { Text = "remember" };
             SettingsStore.Save(settings);
 
-            GadgetSettings loaded = SettingsStore.LoadAll().Docks.Single(item => item.ProfileId == settings.ProfileId);
-            Assert.Equal(new object[] { "WORK", 120, 340 }, new object[] { loaded.Title, loaded.Left, loaded.Top });
+            GadgetSettings loaded = SettingsStore.LoadAll().Docks.Single();
+            Assert.Equal(new object[] { settings.ProfileId, "WORK", 120, 340 }, new object[] { loaded.ProfileId, loaded.Title, loaded.Left, loaded.Top });
             Assert.Equal("TOOLS", loaded.Tiles[0].Subgrid.Title);
             Assert.Equal("/bin/ls", loaded.Tiles[0].Subgrid.Tiles[0].Target);
             Assert.Equal("inner", loaded.Tiles[0].Subgrid.Tiles[0].Note.Text);
