@@ -75,8 +75,9 @@ namespace QuickStartGadget.Tests
             // A free vertical dock near the left takes the right, one near the right the left.
             Assert.Equal(new Point(206, 330), at(tileV, vertical, "None", "Auto"));
             Assert.Equal(new Point(734, 330), at(new Rectangle(800, 300, 80, 80), new Rectangle(800, 200, 100, 400), "None", "Auto"));
-            // Kept inside the working area: a Left-side label at the screen's left edge.
-            Assert.Equal(new Point(0, 330), at(new Rectangle(0, 300, 80, 80), new Rectangle(0, 200, 100, 400), "Right", "Left"));
+            // A named side with no room between the dock and the screen edge: the other side, never over the dock.
+            Assert.Equal(new Point(106, 330), at(new Rectangle(0, 300, 80, 80), new Rectangle(0, 200, 100, 400), "Left", "Left"));
+            Assert.Equal(new Point(834, 330), at(new Rectangle(920, 300, 80, 80), new Rectangle(900, 200, 100, 400), "Right", "Right"));
         }
 
         [Fact]
