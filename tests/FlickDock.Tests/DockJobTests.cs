@@ -12,7 +12,7 @@ namespace QuickStartGadget.Tests
 {
     public class DockJobTests : IDisposable
     {
-        static readonly string Folder = Path.Combine(Path.GetTempPath(), "flickdock-tests");
+        static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "flickdock-tests")).FullName;
 
         public void Dispose()
         {
