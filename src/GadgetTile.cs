@@ -10,6 +10,7 @@ namespace QuickStartGadget {
 		readonly TileModel model;
 		readonly Image icon;
 		readonly Rectangle iconVisibleBounds;
+		readonly ToolTip toolTip = new ToolTip();
 		readonly bool transparentBackground;
 		readonly int baseTileSize;
 		readonly bool horizontalDock;
@@ -39,7 +40,7 @@ namespace QuickStartGadget {
 			// Double buffering with all painting in WM_PAINT stops flicker while the scale
 			// animates.
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-			new ToolTip().SetToolTip(this, tile.Subgrid != null ? tile.Subgrid.Title : tile.Macro != null || tile.RecycleBin != null || tile.Note != null ? tile.Label : tile.Target);
+			toolTip.SetToolTip(this, tile.Subgrid != null ? tile.Subgrid.Title : tile.Macro != null || tile.RecycleBin != null || tile.Note != null ? tile.Label : tile.Target);
 			MouseEnter += delegate { hover = true; Invalidate(); };
 			MouseLeave += delegate { hover = false; Invalidate(); };
 		}
@@ -137,6 +138,6 @@ namespace QuickStartGadget {
 		/// <summary>
 		/// The tile owns the rendered icon and releases it when disposed.
 		/// </summary>
-		protected override void Dispose(bool disposing) { if (disposing && icon != null) icon.Dispose(); base.Dispose(disposing); }
+		protected override void Dispose(bool disposing) { if (disposing) toolTip.Dispose(); if (disposing && icon != null) icon.Dispose(); base.Dispose(disposing); }
 	}
 }

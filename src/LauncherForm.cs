@@ -430,10 +430,8 @@ internal sealed class LauncherForm : Form
         if (settings.DockLocked || sourceIndex < 0 || destinationIndex < 0 || sourceIndex >= settings.Tiles.Count || destinationIndex >= settings.Tiles.Count || sourceIndex == destinationIndex) return;
         var moved = settings.Tiles[sourceIndex];
         settings.Tiles.RemoveAt(sourceIndex);
-        // After RemoveAt, every item past the source shifts down by one, so a later destination
-        // must drop by one as well. Example: moving 1 onto 4 of [a,b,c,d,e] removes b, then
-        // inserts at 3, giving [a,c,d,b,e].
-        if (sourceIndex < destinationIndex) destinationIndex--;
+        // The moved tile takes the destination's place. Example: moving 1 onto 4 of [a,b,c,d,e]
+        // removes b, then inserts at 4, giving [a,c,d,e,b].
         settings.Tiles.Insert(destinationIndex, moved);
         PersistSettings();
         Build();
@@ -607,7 +605,6 @@ internal sealed class LauncherForm : Form
             }
 
             var tile = settings.Tiles[index];
-            tile.Kind = "Shortcut";
             // Replacing a subgrid requires confirmation, because its contents would be dropped.
             if (tile.Subgrid is not null)
             {
@@ -618,10 +615,10 @@ internal sealed class LauncherForm : Form
                     return false;
                 }
 
-                // Kind is already set to Shortcut above, even when this confirmation is declined.
                 tile.Subgrid = null;
             }
 
+            tile.Kind = "Shortcut";
             tile.Target = path;
             tile.Label = label;
             // The dropped path supplies the icon here, with no image file.
@@ -1109,10 +1106,10 @@ internal sealed class LauncherForm : Form
         // The fraction is 48 / duration, clamped to 0.08..0.50. Example: 300 ms gives 0.16 per
         // tick.
         var travel = Math.Max(0.08, Math.Min(0.50, 48.0 / Math.Max(60, settings.AnimationDurationMs)));
-        var x = Location.X + (int)Math.Round((target.X - Location.X) * travel);
-        var y = Location.Y + (int)Math.Round((target.Y - Location.Y) * travel);
-        // The move snaps to the target once within 1 px. Rounding of small fractions could
-        // otherwise leave it short forever.
+        // Each step is rounded up to a whole pixel, so small fractions cannot leave it short
+        // forever. The move snaps to the target once within 1 px.
+        var x = Location.X + Math.Sign(target.X - Location.X) * (int)Math.Ceiling(Math.Abs(target.X - Location.X) * travel);
+        var y = Location.Y + Math.Sign(target.Y - Location.Y) * (int)Math.Ceiling(Math.Abs(target.Y - Location.Y) * travel);
         if (Math.Abs(target.X - x) <= 1 && Math.Abs(target.Y - y) <= 1)
         {
             x = target.X; y = target.Y; animatedLocation = null;

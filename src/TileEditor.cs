@@ -258,7 +258,7 @@ namespace QuickStartGadget
             subgrid = null; macro = null; recycleBin = null; note = null; target.Text = path; string resolved = ShellTools.ResolveShortcut(path);
             string suggested = Directory.Exists(resolved) ? new DirectoryInfo(resolved).Name : Path.GetFileNameWithoutExtension(path);
             // A drive root has no file or folder name, so "C:\" falls back to "C".
-            if (string.IsNullOrWhiteSpace(suggested)) suggested = resolved.TrimEnd('\\').Replace(":", "");
+            if (string.IsNullOrWhiteSpace(suggested) || suggested == Path.GetPathRoot(resolved)) suggested = resolved.TrimEnd('\\').Replace(":", "");
             if (!string.IsNullOrWhiteSpace(suggested)) label.Text = suggested.ToUpperInvariant();
             // A new path also becomes the icon source when none is set or the current one starts
             // with "Data"; any other custom icon is kept.

@@ -129,11 +129,13 @@ namespace QuickStartGadget.Tests
             Assert.All(saved.Tiles.Take(2), tile => Assert.NotEmpty(tile.IconSource));
             Assert.True(ShowsBlue(Tile(dock, 2)));
 
-            Drop(Tile(dock, 2), "FlickDock.TileIndex", 0);
+            Drop(Tile(dock, 1), "FlickDock.TileIndex", 0);
             Assert.Equal(new[] { "dockjob-tool", "dockjob", "BILDER" }, Saved(dock).Tiles.Take(3).Select(tile => tile.Label));
+            Drop(Tile(dock, 7), "FlickDock.TileIndex", 0);
+            Assert.Equal("dockjob-tool", Saved(dock).Tiles.Last().Label);
             Live(dock).DockLocked = true;
             Drop(Tile(dock, 2), "FlickDock.TileIndex", 0);
-            Assert.Equal("dockjob-tool", Tile(dock, 0).TileLabel);
+            Assert.Equal("dockjob", Tile(dock, 0).TileLabel);
             dock.Close();
         }
 
@@ -195,6 +197,11 @@ namespace QuickStartGadget.Tests
             Assert.True(WaitFor(() => dock.Right < area.Left + dock.Width / 2, 5000));
             Cursor.Position = new Point(area.Left, area.Top + 400);
             Assert.True(WaitFor(() => dock.Left == area.Left, 2000));
+            // A slow slide ends on its target rather than a few pixels short.
+            Live(dock).AnimationDurationMs = 300;
+            Live(dock).DockAutoHide = false;
+            Call(dock, "RevealDock", new Rectangle(area.Left + 200, area.Top, 600, area.Height));
+            Assert.True(WaitFor(() => dock.Left == area.Left + 200, 3000));
             dock.Close();
         }
 
