@@ -64,7 +64,7 @@ namespace QuickStartGadget
             dockOrientation = Choice(new[] { T("Automatisch", "Automatic"), T("Horizontal", "Horizontal"), T("Vertikal", "Vertical") }, 248, 48, 140); dockOrientation.SelectedIndex = working.DockOrientation == "Horizontal" ? 1 : working.DockOrientation == "Vertical" ? 2 : 0;
             dockAlignment = Choice(new[] { T("Anfang", "Start"), T("Zentriert", "Centered"), T("Ende", "End") }, 404, 48, 112); dockAlignment.SelectedIndex = working.DockAlignment == "Start" ? 0 : working.DockAlignment == "End" ? 2 : 1;
             magnification = Number(100, 200, working.MagnificationPercent, 132, 48); magnification.Increment = 5; animationDuration = Number(60, 500, working.AnimationDurationMs, 248, 48); animationDuration.Increment = 20;
-            runningIndicatorColor = Button(IndicatorColorSettings.Normalize(working.RunningIndicatorColor, "#2A94FF"), 462, 44, 74, 25); runningIndicatorColor.Name = "RunningIndicatorColorButton"; UpdateIndicatorColorButton(); runningIndicatorColor.Click += ChooseRunningIndicatorColor;
+            runningIndicatorColor = Button(IndicatorColorSettings.Normalize(working.RunningIndicatorColor, IndicatorColorSettings.DefaultHex), 462, 44, 74, 25); runningIndicatorColor.Name = "RunningIndicatorColorButton"; UpdateIndicatorColorButton(); runningIndicatorColor.Click += ChooseRunningIndicatorColor;
             showDockAccentLine = new CheckBox { Name = "ShowDockAccentLineCheckBox", Text = T("LINIE", "LINE"), Checked = working.ShowDockAccentLine, Location = new Point(462, 70), Size = new Size(74, 20), Font = new Font("Segoe UI", 7), ForeColor = Color.Gainsboro, BackColor = Color.Transparent };
             dockAutoHide = new CheckBox { Name = "DockAutoHideCheckBox", Text = T("Dock automatisch ausblenden", "Automatically hide dock"), Checked = working.DockAutoHide, Location = new Point(16, 36), Size = new Size(245, 24), ForeColor = Color.Gainsboro, BackColor = Color.Transparent };
             // The startup state is read from StartupManager, not from the settings, so it reflects
@@ -181,7 +181,7 @@ namespace QuickStartGadget
                 working.Columns = (int)columns.Value; working.Rows = 1; working.Gap = (int)gap.Value; working.TileSize = (int)tileSize.Value; working.Title = title.Text.Trim(); working.Language = language.SelectedIndex == 1 ? "en" : "de"; working.DockAutoHide = dockAutoHide.Checked; working.ShowOnAllDesktops = showOnAllDesktops.Checked; working.CloseSubgridOnTileClick = closeSubgridOnTileClick.Checked; working.BackgroundOnlyTransparency = backgroundOnlyTransparency.Checked; working.DockOrientation = dockOrientation.SelectedIndex == 1 ? "Horizontal" : dockOrientation.SelectedIndex == 2 ? "Vertical" : "Auto"; working.DockAlignment = dockAlignment.SelectedIndex == 0 ? "Start" : dockAlignment.SelectedIndex == 2 ? "End" : "Center"; working.MagnificationPercent = (int)magnification.Value; working.AnimationDurationMs = (int)animationDuration.Value; working.DockLocked = dockLocked.Checked; working.ShowHoverLabels = showHoverLabels.Checked; working.SideHoverPosition = sideHoverPosition.SelectedIndex == 1 ? "Left" : sideHoverPosition.SelectedIndex == 2 ? "Right" : "Auto";
                 // The colour is normalised again in case the stored value was never passed through
                 // the picker.
-                working.RunningIndicatorColor = IndicatorColorSettings.Normalize(working.RunningIndicatorColor, "#2A94FF");
+                working.RunningIndicatorColor = IndicatorColorSettings.Normalize(working.RunningIndicatorColor, IndicatorColorSettings.DefaultHex);
                 working.ShowDockAccentLine = showDockAccentLine.Checked;
                 // Everything assigned above is already on the settings object before this call. If
                 // it throws, those values stay written and the dialog stays open with an error.
@@ -224,7 +224,7 @@ namespace QuickStartGadget
         }
         private void UpdateIndicatorColorButton()
         {
-            string hex = IndicatorColorSettings.Normalize(working.RunningIndicatorColor, "#2A94FF"); Color color = IndicatorColorSettings.Parse(hex);
+            string hex = IndicatorColorSettings.Normalize(working.RunningIndicatorColor, IndicatorColorSettings.DefaultHex); Color color = IndicatorColorSettings.Parse(hex);
             // Dark swatches (brightness below 0.52) get white text and light ones get black, so
             // the hex label stays readable on its own colour.
             runningIndicatorColor.Text = hex; runningIndicatorColor.BackColor = color; runningIndicatorColor.ForeColor = color.GetBrightness() < 0.52f ? Color.White : Color.Black;
@@ -258,7 +258,7 @@ namespace QuickStartGadget
         private NumericUpDown Number(int min, int max, int value, int x, int y) { return new NumericUpDown { Minimum = min, Maximum = max, Value = Math.Max(min, Math.Min(max, value)), Location = new Point(x, y), Size = new Size(92, 25), BackColor = Color.FromArgb(14, 16, 15), ForeColor = Color.WhiteSmoke, TextAlign = HorizontalAlignment.Center }; }
         private TextBox TextField(int x, int y, int width, string value) { return new TextBox { Location = new Point(x, y), Size = new Size(width, 25), Text = value ?? "", BackColor = Color.FromArgb(14, 16, 15), ForeColor = Color.Gainsboro, BorderStyle = BorderStyle.FixedSingle }; }
         private ComboBox Choice(string[] values, int x, int y, int width) { ComboBox box = new ComboBox { Location = new Point(x, y), Size = new Size(width, 25), DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(14, 16, 15), ForeColor = Color.Gainsboro }; box.Items.AddRange(values); return box; }
-        private Button Button(string text, int x, int y, int width, int height) { Button button = new Button { Text = text, Location = new Point(x, y), Size = new Size(width, height), FlatStyle = FlatStyle.Flat, Font = new Font("Segoe UI", 8, FontStyle.Bold) }; return button; }
+        private Button Button(string text, int x, int y, int width, int height) { return new Button { Text = text, Location = new Point(x, y), Size = new Size(width, height), FlatStyle = FlatStyle.Flat, Font = new Font("Segoe UI", 8, FontStyle.Bold) }; }
         /// <summary>
         /// Picks the German or English text based on the current Language of the working settings.
         /// </summary>

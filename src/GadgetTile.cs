@@ -27,7 +27,7 @@ namespace QuickStartGadget {
 		public GadgetTile(TileModel tile, int index, int tileSize, bool recycleBinFull, bool transparentBackground, Size cellSize, bool horizontal, bool hoverLabel) {
 			model = tile; TileIndex = index; this.transparentBackground = transparentBackground; baseTileSize = tileSize;
 			horizontalDock = horizontal; showHoverLabel = hoverLabel;
-			RunningIndicatorColor = IndicatorColorSettings.Parse("#2A94FF");
+			RunningIndicatorColor = IndicatorColorSettings.Parse(IndicatorColorSettings.DefaultHex);
 			Size = cellSize; Cursor = Cursors.Default;
 			// Separators and spacers have no image. A note or macro without its own icon source
 			// gets a generated icon.

@@ -1446,8 +1446,7 @@ internal sealed class LauncherForm : Form
 
     internal int BackdropTileIndex(Point point)
     {
-        var tile = TileAtBackdropPoint(point);
-        return tile?.TileIndex ?? -1;
+        return TileAtBackdropPoint(point)?.TileIndex ?? -1;
     }
 
     internal void HandleBackdropMouseDown(MouseEventArgs e)
@@ -1501,8 +1500,7 @@ internal sealed class LauncherForm : Form
             return;
         }
 
-        var tile = TileAtBackdropPoint(point);
-        tile?.PerformTileClick();
+        TileAtBackdropPoint(point)?.PerformTileClick();
     }
 
     internal void HandleBackdropDoubleClick(Point point)
